@@ -1,0 +1,5 @@
+namespace DevExpress.EasyTest.Framework {
+	public interface ICommandsRegistrator {
+        void RegisterCommands( IRegisterCommand registrator );
+	}
+}

@@ -1,0 +1,7 @@
+using System;
+
+namespace DevExpress.EasyTest.Framework {
+    public interface IControlAct {
+        void Act( String value );
+    }
+}

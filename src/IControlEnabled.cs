@@ -1,0 +1,5 @@
+namespace DevExpress.EasyTest.Framework {
+	public interface IControlEnabled {
+		bool Enabled { get; }
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace DevExpress.EasyTest.Framework
+{
+    public interface IControlHint
+    {
+        String Hint { get; }
+    }
+}

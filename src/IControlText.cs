@@ -1,0 +1,7 @@
+using System;
+
+namespace DevExpress.EasyTest.Framework {
+    public interface IControlText : IControlReadOnlyText {
+        new String Text { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+using System;
+
+namespace DevExpress.EasyTest.Framework {
+    public interface IRegisterCommand {
+        void RegisterCommand(String signature, Type commandType);
+    }
+}

@@ -1,0 +1,5 @@
+namespace DevExpress.EasyTest.Framework {
+    public interface ITestControlContainer {
+        ITestControl TestControl { get; set; }
+    }
+}
