@@ -178,7 +178,15 @@ namespace DevExpress.EasyTest.Framework {
 	public class TestAliasList : CollectionBase {
 		public void SetProfile(string profileName)
 		{
-
+			Hashtable profileAliasNames = new Hashtable();
+			foreach(TestAlias alias in InnerList)
+				if(alias.ProfileName == profileName)
+					profileAliasNames[alias.Name] = alias;
+			ArrayList aliases = new ArrayList(InnerList);
+			InnerList.Clear();
+			foreach(TestAlias alias in aliases)
+				if(alias.ProfileName == profileName || (string.IsNullOrEmpty(alias.ProfileName) && !profileAliasNames.ContainsKey(alias.Name)))
+					InnerList.Add(alias);
 		}
 
 		public TestAlias this[int index] {

@@ -21,7 +21,7 @@ namespace DevExpress.EasyTest.Framework.Utils {
 		private void RunProcess(string appName, string arguments) {
 			Console.WriteLine("Start application:" + appName + " arguments:" + arguments);
 			Process process = new Process();
-			process.StartInfo.FileName = '"' + appName + '"';
+			process.StartInfo.FileName = appName;
 			process.StartInfo.Arguments = arguments;
 			process.StartInfo.UseShellExecute = false;
 			process.StartInfo.WorkingDirectory = Environment.CurrentDirectory;
@@ -91,7 +91,7 @@ namespace DevExpress.EasyTest.Framework.Utils {
 			ChannelServices.RegisterChannel(channel, false);
 			if (customPortNumber == null)
 				customPortNumber = TestExecutorClient.portNumber;
-			this.server = (IDistributedTestExecution)RemotingServices.Connect(typeof(IDistributedTestExecution), string.Format("tcp://{0}:{1}/Server", serverName, customPortNumber));
+			this.server = (IDistributedTestExecution)RemotingServices.Connect(typeof(IDistributedTestExecution), string.Format("tcp://{0}:{1}/server", serverName, customPortNumber));
 			DateTime client_try_start_time = DateTime.Now;
 			Console.WriteLine("Awaiting server...");
 			while ((DateTime.Now - client_try_start_time).TotalSeconds < 60) {

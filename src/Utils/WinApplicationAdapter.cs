@@ -49,7 +49,7 @@ namespace DevExpress.EasyTest.Framework.Utils {
             }
         }
 		protected virtual void InternalRun(string appName, string arguments) {
-			mainProcess.StartInfo.FileName = '"' + appName + '"';
+			mainProcess.StartInfo.FileName = appName;
 			mainProcess.StartInfo.Arguments = arguments;
 			mainProcess.StartInfo.UseShellExecute = false;
 			if (Path.GetPathRoot(appName) != string.Empty) {
