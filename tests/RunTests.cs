@@ -51,14 +51,17 @@ namespace DevExpress.EasyTest.Framework.Tests {
 			Assert.Equal("Name = Mary", File.ReadAllText(Path.Combine(Logger.LogPath, logTest.ApplicationView)).Trim());
 			Assert.False(IsStandInRunning());
 		}
-		[Fact]
-		public void ParameterWithoutCommandFails() {
+		[Theory]
+		[InlineData("#Application App\n Value = x\n", "A parameter without a command (")]
+		[InlineData("#Application App\n*Click Save\n", "Unknown command 'Click' (")]
+		public void BadScriptFailsNamingTheLine(string script, string error) {
 			string folder = CreateFolder();
 			File.Copy(Path.Combine(examplesFolder, "config.xml"), Path.Combine(folder, "config.xml"));
-			File.WriteAllText(Path.Combine(folder, "Bad.ets"), "#Application App\n Value = x\n");
+			File.WriteAllText(Path.Combine(folder, "Bad.ets"), script);
 			LogTest logTest = Run(Path.Combine(folder, "Bad.ets"));
 			Assert.Equal("Failed", logTest.Result);
-			Assert.Contains("line 2", logTest.Error);
+			Assert.StartsWith(error, logTest.Error);
+			Assert.EndsWith("Bad.ets, line 2)", logTest.Error);
 		}
 		[Fact]
 		public void ProfileChangesAliasValue() {
