@@ -76,6 +76,7 @@ namespace DevExpress.EasyTest.Framework {
 			set { additionalAttributes = value; }
 		}
 		public void AddParam(string name, string value) {
+			FindParamValue(name);
 			attributes[name] = value;
 		}
 		public string GetParamValue(string name) {
@@ -87,9 +88,9 @@ namespace DevExpress.EasyTest.Framework {
 			return result;
 		}
 		public string FindParamValue(string name) {
-			if(attributes == null && additionalAttributes != null) {
+			if(attributes == null) {
 				attributes = new StringDictionary();
-				foreach(XmlAttribute attr in additionalAttributes)
+				foreach(XmlAttribute attr in additionalAttributes ?? new XmlAttribute[0])
 					attributes[attr.Name.ToLower()] = attr.Value;
 			}
 			if(attributes != null)

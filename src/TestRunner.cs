@@ -81,10 +81,14 @@ namespace DevExpress.EasyTest.Framework {
 				logTest.Result = "Failed";
 				logTest.Error = e.Message;
 				if(runningApplication != null) {
-					logTest.ApplicationView = logTest.Name + "." + adapter.ApplicationViewExtension();
-					using(Stream view = adapter.ApplicationViewStream())
-					using(FileStream file = File.Create(Path.Combine(Logger.LogPath, logTest.ApplicationView)))
-						view.CopyTo(file);
+					try {
+						logTest.ApplicationView = logTest.Name + "." + adapter.ApplicationViewExtension();
+						using(Stream view = adapter.ApplicationViewStream())
+						using(FileStream file = File.Create(Path.Combine(Logger.LogPath, logTest.ApplicationView)))
+							view.CopyTo(file);
+					} catch {
+						logTest.ApplicationView = null;
+					}
 					adapter.KillApplication(runningApplication, KillApplicationConext.ErrorInTest);
 				}
 			} finally {

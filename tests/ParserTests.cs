@@ -36,11 +36,14 @@ namespace DevExpress.EasyTest.Framework.Tests {
 		[Fact]
 		public void ApplicationsComeFromConfig() {
 			Options options = (Options)new XmlSerializer(typeof(Options)).Deserialize(new StringReader(
-				"<Options><Applications><Application Name='App' FileName='App.exe' AdapterFileName='Adapter.dll' /></Applications></Options>"));
+				"<Options><Applications><Application Name='App' FileName='App.exe' AdapterFileName='Adapter.dll' /><Application Name='Bare' /></Applications></Options>"));
 			TestApplication application = options.Applications["App"];
+			application.AddParam("Arguments", "-x");
+			Assert.Equal("-x", application.FindParamValue("Arguments"));
 			Assert.Equal("Adapter.dll", application.AdapterFileName);
 			Assert.Equal("App.exe", application.GetParamValue("FileName"));
 			Assert.Throws<EasyTestException>(() => application.GetParamValue("Url"));
+			Assert.Throws<EasyTestException>(() => options.Applications["Bare"].GetParamValue("FileName"));
 			Assert.ThrowsAny<System.Exception>(() => options.Applications["Other"]);
 		}
 		[Fact]

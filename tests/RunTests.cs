@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using DevExpress.EasyTest.Framework.Utils;
 using Xunit;
 
 namespace DevExpress.EasyTest.Framework.Tests {
@@ -15,10 +16,12 @@ namespace DevExpress.EasyTest.Framework.Tests {
 			Directory.CreateDirectory(folder);
 			return folder;
 		}
-		static LogTest Run(string scriptFileName) {
+		static LogTest Run(string scriptFileName, string folderInLogPath = null) {
 			Environment.CurrentDirectory = binFolder;
 			Logger.LogPath = CreateFolder();
 			Logger.LogTests.Tests.Clear();
+			if(folderInLogPath != null)
+				Directory.CreateDirectory(Path.Combine(Logger.LogPath, folderInLogPath));
 			return new TestRunner().Run(scriptFileName, null);
 		}
 		static bool IsStandInRunning() {
@@ -51,6 +54,13 @@ namespace DevExpress.EasyTest.Framework.Tests {
 			Assert.Equal("Name = Mary", File.ReadAllText(Path.Combine(Logger.LogPath, logTest.ApplicationView)).Trim());
 			Assert.False(IsStandInRunning());
 		}
+		[Fact]
+		public void ViewThatCannotBeWrittenStillClosesAndLogs() {
+			LogTest logTest = Run(Path.Combine(examplesFolder, "Fail.ets"), "Fail.txt");
+			Assert.Null(logTest.ApplicationView);
+			Assert.Equal("Failed", LogTests.Load(File.ReadAllText(Path.Combine(Logger.LogPath, "TestsLog.xml"))).Tests[0].Result);
+			Assert.False(IsStandInRunning());
+		}
 		[Theory]
 		[InlineData("#Application App\n Value = x\n", "A parameter without a command (")]
 		[InlineData("#Application App\n*Click Save\n", "Unknown command 'Click' (")]
@@ -78,6 +88,7 @@ namespace DevExpress.EasyTest.Framework.Tests {
 			listener.Stop();
 			string serverFolder = CreateFolder(), sharedFolder = CreateFolder(), localFolder = Path.Combine(CreateFolder(), "build");
 			File.WriteAllText(Path.Combine(sharedFolder, "build.txt"), "build");
+			File.WriteAllText(Path.Combine(serverFolder, "Fail.txt"), "Name = a longer view of an earlier run");
 			Process server = Start(serverFolder, string.Format("-server \"{0}\" \"{1}\" \"{2}\" \"\" {3}", sharedFolder, localFolder, Path.GetFullPath(examplesFolder), port));
 			Process client = Start(binFolder, "-client localhost " + port);
 			Assert.True(client.WaitForExit(120000));
@@ -89,6 +100,14 @@ namespace DevExpress.EasyTest.Framework.Tests {
 			Assert.Equal("Passed", logTests.Tests.Find(test => test.Name == "Pass").Result);
 			Assert.Equal("Name = Mary", File.ReadAllText(Path.Combine(serverFolder, failed.ApplicationView)).Trim());
 			Assert.True(File.Exists(Path.Combine(localFolder, "build.txt")));
+		}
+		[Fact]
+		public void ServerTakesALogWithoutTests() {
+			string folder = CreateFolder();
+			Logger.LogPath = folder;
+			Logger.LogTests.Tests.Clear();
+			new TestExecutorServer(folder, folder, folder, null, "emptyLog", 0).NotifyAboutTestResult("<Tests />", null, null);
+			Assert.Empty(LogTests.Load(File.ReadAllText(Path.Combine(folder, "TestsLog.xml"))).Tests);
 		}
 	}
 }

@@ -76,7 +76,7 @@ namespace DevExpress.EasyTest.Framework.Utils {
 		public virtual void NotifyAboutTestResult(string result,string fileName,byte[] buffer) {
 			lock (this) {
 				if (!String.IsNullOrEmpty(fileName)) {
-					using (FileStream fileStream = new FileStream(Path.Combine(Logger.LogPath, fileName), FileMode.OpenOrCreate, FileAccess.ReadWrite)) {
+					using (FileStream fileStream = new FileStream(Path.Combine(Logger.LogPath, Path.GetFileName(fileName)), FileMode.Create, FileAccess.ReadWrite)) {
 						fileStream.Write(buffer, 0, buffer.Length);
 					}
 				}
@@ -93,7 +93,7 @@ namespace DevExpress.EasyTest.Framework.Utils {
 				foreach (KeyValuePair<string, int> pair in results) {
 					resultStr += pair.Key + ": " + pair.Value.ToString() + ", ";
 				}
-				resultStr = resultStr.Remove(resultStr.Length - 2);
+				resultStr = resultStr.Substring(0, Math.Max(resultStr.Length - 2, 0));
 				Console.WriteLine(resultStr);
 				testResultCount--;
 			}
