@@ -13,7 +13,7 @@ namespace DevExpress.EasyTest.Framework {
 	}
 
 	public interface IEasyTest:IDisposable {
-		void KillApplication(TestApplication testApplication, KillApplicationConext conext);
+		void KillApplication(TestApplication testApplication, KillApplicationConext context);
 		void RunApplication(TestApplication testApplication);
 		Stream ApplicationViewStream();
 		String ApplicationViewExtension();

@@ -60,14 +60,14 @@ namespace DevExpress.EasyTest.Framework {
 			set { ignored = value; }
 		}
 		public TestApplication() { }
-		public TestApplication(string appName, string fileName, string agrumentsOrUrl, string adapterFileName)
+		public TestApplication(string appName, string fileName, string argumentsOrUrl, string adapterFileName)
 			: this() {
 			Name = appName;
 			attributes = new StringDictionary();
 			attributes["FileName"] = fileName;
 			attributes["PhysicalPath"] = fileName;
-			attributes["Arguments"] = agrumentsOrUrl;
-			attributes["Url"] = agrumentsOrUrl;
+			attributes["Arguments"] = argumentsOrUrl;
+			attributes["Url"] = argumentsOrUrl;
 			AdapterFileName = adapterFileName;
 		}
 		[XmlAnyAttribute, EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
@@ -210,10 +210,10 @@ namespace DevExpress.EasyTest.Framework {
         }
         protected string GetMethodExtraParameter(string parameterStr)
         {
-            int index1 = parameterStr.IndexOf('(');
-            int index2 = parameterStr.LastIndexOf(')');
-            if (index1 > -1 && index2 > index1)
-                return parameterStr.Substring(index1 + 1, index2 - index1 - 1);
+            int openIndex = parameterStr.IndexOf('(');
+            int closeIndex = parameterStr.LastIndexOf(')');
+            if (openIndex > -1 && closeIndex > openIndex)
+                return parameterStr.Substring(openIndex + 1, closeIndex - openIndex - 1);
             return null;
         }
         public MainParameter() { }
@@ -257,9 +257,9 @@ namespace DevExpress.EasyTest.Framework {
 			Match match = re.Match(line);
 			return match.Success;
 		}
-		public Parameter(string Line, PositionInScript position) {
+		public Parameter(string line, PositionInScript position) {
 			positionInScript = position;
-			Parse(Line);
+			Parse(line);
 		}
 		public Parameter(string name, string paramValue, bool isEqual, PositionInScript position) {
 			this.name = name;

@@ -22,10 +22,10 @@ namespace DevExpress.EasyTest.Framework.Utils {
 				string path = mainProcess.StartInfo.EnvironmentVariables[key];
 				string newPath = registryKey.GetValue(key).ToString();
 				if (path != null && path != string.Empty) {
-					string[] pathes = path.Split(';');
-					string[] newPathes = newPath.Split(';');
-					if (newPathes != null && pathes != null && newPathes.Length > pathes.Length) {
-						foreach (string s in newPathes) {
+					string[] paths = path.Split(';');
+					string[] newPaths = newPath.Split(';');
+					if (newPaths != null && paths != null && newPaths.Length > paths.Length) {
+						foreach (string s in newPaths) {
 							if (path.IndexOf(s) == -1) {
 								path = path + ";" + s;
 							}
