@@ -80,7 +80,6 @@ namespace DevExpress.EasyTest.Framework {
 			attributes[name] = value;
 		}
 		public string GetParamValue(string name) {
-			name.ToLower();
 			String result = FindParamValue(name);
 			if(!attributes.ContainsKey(name))
 				throw new EasyTestException(string.Format("Cannot retrieve the '{0}' attribute's value for the '{1}' application", 

@@ -112,7 +112,6 @@ namespace DevExpress.EasyTest.Framework.Utils {
 					string workingFolder = commandLine.Substring(0, commandLine.LastIndexOf(@"\") + 1);
 					string appName = Environment.GetCommandLineArgs()[0];
 					if (!string.IsNullOrEmpty(workingFolder) && Directory.Exists(workingFolder)) {
-						workingFolder = commandLine.Substring(0, commandLine.LastIndexOf(@"\") + 1);
 						appName = Path.Combine(workingFolder, Environment.GetCommandLineArgs()[0]);
 					} else {
 						workingFolder = Environment.CurrentDirectory;
