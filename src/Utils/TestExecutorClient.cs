@@ -57,13 +57,13 @@ namespace DevExpress.EasyTest.Framework.Utils {
 			Console.WriteLine("Starting copy test build from " + sharedTestBuildFolder + " to " + localTestBuildFolder);
 			if (copyBuild) {
 				if (Directory.Exists(localTestBuildFolder)) {
-					DirectoryInfo dri = new DirectoryInfo(localTestBuildFolder);
-					FileInfo[] infos = dri.GetFiles("*.*", SearchOption.AllDirectories);
+					DirectoryInfo localDirectory = new DirectoryInfo(localTestBuildFolder);
+					FileInfo[] infos = localDirectory.GetFiles("*.*", SearchOption.AllDirectories);
 					foreach (FileInfo info in infos)
 						info.IsReadOnly = false;
-					DirectoryInfo[] drs = dri.GetDirectories("*.*", SearchOption.AllDirectories);
-					foreach (DirectoryInfo dr in drs)
-						dr.Attributes = FileAttributes.Archive;
+					DirectoryInfo[] directories = localDirectory.GetDirectories("*.*", SearchOption.AllDirectories);
+					foreach (DirectoryInfo directory in directories)
+						directory.Attributes = FileAttributes.Archive;
 					Directory.Delete(localTestBuildFolder, true);
 				}
 				CopyDirectory(sharedTestBuildFolder, localTestBuildFolder);
